@@ -578,6 +578,7 @@ namespace VS_BT001_Setting
 
 		private void cmb_DoropDown()
 		{
+			this.cmb_DoropDown(null, null);
 		}
 
 		/// <summary>
