@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
-# ./run.sh test builds the program and runs the tests.
-# Without DISPLAY, it starts Xvfb with openbox (the form needs a window manager to be activated).
+# ./run.sh test  builds the program and runs the tests against the module stand-in.
+# ./run.sh start builds and starts the program with the module stand-in at /dev/ttyUSB-module.
+# Without DISPLAY, both start Xvfb with openbox (the form needs a window manager to be activated).
 set -u
 cd "$(dirname "$0")"
 pids=()
@@ -19,17 +20,27 @@ display() {
 }
 
 build() {
-	dotnet build src
+	dotnet build src && gcc -shared -fPIC -o stubs/ptyserial.so stubs/ptyserial.c -ldl
 }
 
+preload=$PWD/stubs/ptyserial.so
 case "${1:-}" in
 test)
 	display
 	build || exit 1
-	dotnet test tests
+	LD_PRELOAD=$preload dotnet test tests
+	;;
+start)
+	display
+	build || exit 1
+	exec 3< <(python3 stubs/module.py /dev/ttyUSB-module)
+	pids=($! "${pids[@]}")
+	read -r ready <&3 && echo "$ready" || exit 1
+	cat <&3 &
+	LD_PRELOAD=$preload mono src/bin/Debug/net48/VS_BT001_Setting.exe
 	;;
 *)
-	echo "usage: ./run.sh test" >&2
+	echo "usage: ./run.sh test|start" >&2
 	exit 2
 	;;
 esac
