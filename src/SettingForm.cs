@@ -172,7 +172,8 @@ namespace VS_BT001_Setting
 			int num = 0;
 			try
 			{
-				num = this.serialPort1.Read(array, 0, 200);
+				num = this.serialPort1.Read(array, 0, 1);
+				num += this.serialPort1.Read(array, 1, System.Math.Min(199, this.serialPort1.BytesToRead));
 			}
 			catch (TimeoutException)
 			{
@@ -195,7 +196,8 @@ namespace VS_BT001_Setting
 			string text = "";
 			try
 			{
-				num = this.serialPort1.Read(array, 0, 200);
+				num = this.serialPort1.Read(array, 0, 1);
+				num += this.serialPort1.Read(array, 1, System.Math.Min(199, this.serialPort1.BytesToRead));
 			}
 			catch (TimeoutException)
 			{
@@ -659,7 +661,8 @@ namespace VS_BT001_Setting
 							int num = 0;
 							try
 							{
-								num = this.serialPort1.Read(array, 0, 200);
+								num = this.serialPort1.Read(array, 0, 1);
+								num += this.serialPort1.Read(array, 1, System.Math.Min(199, this.serialPort1.BytesToRead));
 							}
 							catch (TimeoutException)
 							{
