@@ -22,10 +22,15 @@ namespace VS_BT001_Setting.Tests
 		/// <summary>The texts of the message boxes shown, in order.</summary>
 		public readonly List<string> Messages = new List<string>();
 
-		public Driver()
+		/// <summary>Shows the form and waits for its first activation; then selects the port, if one is given.</summary>
+		public Driver(string port = null)
 		{
 			this.Form.Show();
 			Until(() => this.Get<ComboBox>("comboBox_now_boad").SelectedIndex == 7);
+			if (port != null)
+			{
+				this.Get<ComboBox>("comboBox_com").SelectedItem = port;
+			}
 		}
 
 		public string Log => this.Get<TextBox>("textBox1").Text;
