@@ -432,7 +432,7 @@ namespace VS_BT001_Setting
 					}
 				}
 			}
-			catch (UnauthorizedAccessException)
+			catch (Exception ex) when (ex is UnauthorizedAccessException || ex is System.IO.IOException || ex is TimeoutException)
 			{
 				System.Windows.Forms.MessageBox.Show("エラー");
 				this.serialPort1.Close();
@@ -441,8 +441,8 @@ namespace VS_BT001_Setting
 
 		private void button2_Click(object sender, EventArgs e)
 		{
-			// The loop repeats as long as Open throws UnauthorizedAccessException. It only ends on
-			// a successful open or when no port is selected.
+			// The loop ends on a successful open. It returns when no port is selected or the port
+			// cannot be opened.
 			while (true)
 			{
 				this.serialPort1.BaudRate = System.Convert.ToInt32((string)this.comboBox_now_boad.SelectedItem);
@@ -485,11 +485,11 @@ namespace VS_BT001_Setting
 				{
 					this.serialPort1.Open();
 				}
-				catch (UnauthorizedAccessException)
+				catch (Exception ex) when (ex is UnauthorizedAccessException || ex is System.IO.IOException)
 				{
 					System.Windows.Forms.MessageBox.Show("COMポートが開けませんでした。現在の通信設定を取得しなおしてください。");
 					this.serialPort1.Close();
-					continue;
+					return;
 				}
 				break;
 			}
@@ -553,7 +553,7 @@ namespace VS_BT001_Setting
 					System.Windows.Forms.MessageBox.Show("読み込みが完了しました。");
 				}
 			}
-			catch (UnauthorizedAccessException)
+			catch (Exception ex) when (ex is UnauthorizedAccessException || ex is System.IO.IOException || ex is TimeoutException)
 			{
 				System.Windows.Forms.MessageBox.Show("エラー");
 				this.serialPort1.Close();
@@ -691,7 +691,7 @@ namespace VS_BT001_Setting
 							// StopBits are changed on a closed port here.
 							this.serialPort1.Close();
 						}
-						catch (TimeoutException)
+						catch (Exception ex) when (ex is TimeoutException || ex is System.IO.IOException)
 						{
 							this.serialPort1.Close();
 						}

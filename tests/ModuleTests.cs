@@ -65,6 +65,20 @@ namespace VS_BT001_Setting.Tests
 				Assert.Equal("VS-BT001", name.Text);
 				Assert.Equal("0000", pin.Text);
 				Assert.Equal(new[] { "115200", "non", "1" }, Chosen(driver, New));
+
+				// Unplugged: the port no longer opens, and Read stops after one message, not retrying
+				// (a retry deselects the port here, so that it ends).
+				driver.Messages.Clear();
+				System.IO.File.Delete(module.Link);
+				driver.Get<TextBox>("textBox1").TextChanged += (sender, e) =>
+				{
+					if (driver.Messages.Count > 0)
+					{
+						driver.Get<ComboBox>("comboBox_com").SelectedIndex = -1;
+					}
+				};
+				driver.Click("button2");
+				Assert.Equal(new[] { "COMポートが開けませんでした。現在の通信設定を取得しなおしてください。" }, driver.Messages);
 			}
 		}
 
