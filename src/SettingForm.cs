@@ -168,17 +168,17 @@ namespace VS_BT001_Setting
 		/// </summary>
 		private bool RcvCheck()
 		{
-			char[] array = new char[200];
-			int num = 0;
+			char[] buffer = new char[200];
+			int count = 0;
 			try
 			{
-				num = this.serialPort1.Read(array, 0, 1);
-				num += this.serialPort1.Read(array, 1, System.Math.Min(199, this.serialPort1.BytesToRead));
+				count = this.serialPort1.Read(buffer, 0, 1);
+				count += this.serialPort1.Read(buffer, 1, System.Math.Min(199, this.serialPort1.BytesToRead));
 			}
 			catch (TimeoutException)
 			{
 			}
-			if (num > 0 && array[0] == '\u0002')
+			if (count > 0 && buffer[0] == '\u0002')
 			{
 				return true;
 			}
@@ -191,22 +191,22 @@ namespace VS_BT001_Setting
 		/// </summary>
 		private string RcvStr()
 		{
-			char[] array = new char[200];
-			int num = 0;
+			char[] buffer = new char[200];
+			int count = 0;
 			string text = "";
 			try
 			{
-				num = this.serialPort1.Read(array, 0, 1);
-				num += this.serialPort1.Read(array, 1, System.Math.Min(199, this.serialPort1.BytesToRead));
+				count = this.serialPort1.Read(buffer, 0, 1);
+				count += this.serialPort1.Read(buffer, 1, System.Math.Min(199, this.serialPort1.BytesToRead));
 			}
 			catch (TimeoutException)
 			{
 			}
-			if (num > 0 && array[0] == '\u0002' && array[1] == 'C')
+			if (count > 0 && buffer[0] == '\u0002' && buffer[1] == 'C')
 			{
-				for (int i = 0; i < array[7]; i++)
+				for (int i = 0; i < buffer[7]; i++)
 				{
-					text += array[8 + i];
+					text += buffer[8 + i];
 				}
 				return text;
 			}
@@ -591,7 +591,7 @@ namespace VS_BT001_Setting
 		/// </summary>
 		private bool getConfig()
 		{
-			char[] array = new char[200];
+			char[] buffer = new char[200];
 			if (this.comboBox_com.SelectedIndex >= 0)
 			{
 				this.serialPort1.PortName = (string)this.comboBox_com.SelectedItem;
@@ -658,16 +658,16 @@ namespace VS_BT001_Setting
 							this.RcvCheck();
 							this.serialPort1.Write(this.send_GetFixedPIN, 0, this.send_GetFixedPIN.Length);
 							Thread.Sleep(50);
-							int num = 0;
+							int count = 0;
 							try
 							{
-								num = this.serialPort1.Read(array, 0, 1);
-								num += this.serialPort1.Read(array, 1, System.Math.Min(199, this.serialPort1.BytesToRead));
+								count = this.serialPort1.Read(buffer, 0, 1);
+								count += this.serialPort1.Read(buffer, 1, System.Math.Min(199, this.serialPort1.BytesToRead));
 							}
 							catch (TimeoutException)
 							{
 							}
-							if (num > 0 && array[0] == '\u0002')
+							if (count > 0 && buffer[0] == '\u0002')
 							{
 								this.textBox1.AppendText("OK!!\n");
 								this.comboBox_now_boad.SelectedIndex = k;
