@@ -274,47 +274,47 @@ namespace VS_BT001_Setting
 				this.serialPort1.Write(this.Set_Event_Filter_Report_all_events_but_ACL_link, 0, this.Set_Event_Filter_Report_all_events_but_ACL_link.Length);
 				Thread.Sleep(200);
 				this.RcvCheck();
-				byte[] array = new byte[100];
+				byte[] nameFrame = new byte[100];
 				this.textBox1.AppendText("デバイス名変更\n");
-				string text = this.textBox_NAME.Text;
-				if (text.Length > 0)
+				string name = this.textBox_NAME.Text;
+				if (name.Length > 0)
 				{
 					// Names of 40 or more chars are cut to 40. The frame then holds at most 7+40+2
 					// = 49 bytes of the 100-byte buffer.
-					if (text.Length > 39)
+					if (name.Length > 39)
 					{
-						text = text.Substring(0, 40);
+						name = name.Substring(0, 40);
 					}
-					this.textBox1.AppendText(text + "\n");
-					int num;
-					for (num = 0; num < this.send_SetLocalName.Length; num++)
+					this.textBox1.AppendText(name + "\n");
+					int nameFrameLength;
+					for (nameFrameLength = 0; nameFrameLength < this.send_SetLocalName.Length; nameFrameLength++)
 					{
-						array[num] = this.send_SetLocalName[num];
+						nameFrame[nameFrameLength] = this.send_SetLocalName[nameFrameLength];
 					}
-					for (int j = 0; j < text.Length; j++)
+					for (int j = 0; j < name.Length; j++)
 					{
-						array[num] = (byte)text[j];
-						num++;
+						nameFrame[nameFrameLength] = (byte)name[j];
+						nameFrameLength++;
 					}
-					array[num] = 0;
-					num++;
-					array[num] = 3;
-					num++;
+					nameFrame[nameFrameLength] = 0;
+					nameFrameLength++;
+					nameFrame[nameFrameLength] = 3;
+					nameFrameLength++;
 					// The frame layout follows the send_SetLocalName header. Byte 3 is the payload
 					// length, byte 5 is the byte sum of bytes 1..4, byte 6 is the name length plus
 					// its trailing 0, and the text starts at byte 7. For the name "ABC", byte 6 =
 					// 4, byte 3 = 5 and byte 5 = 82+4+5+0 = 91.
-					array[6] = (byte)(text.Length + 1);
-					array[3] = (byte)(text.Length + 2);
+					nameFrame[6] = (byte)(name.Length + 1);
+					nameFrame[3] = (byte)(name.Length + 2);
 					// The sum is kept in a byte, so it wraps modulo 256. Byte 5 must be rebuilt
 					// after bytes 3 and 6 are set, or the module gets a stale checksum.
-					byte b = 0;
-					b += array[1];
-					b += array[2];
-					b += array[3];
-					b += array[4];
-					array[5] = b;
-					this.serialPort1.Write(array, 0, num);
+					byte nameSum = 0;
+					nameSum += nameFrame[1];
+					nameSum += nameFrame[2];
+					nameSum += nameFrame[3];
+					nameSum += nameFrame[4];
+					nameFrame[5] = nameSum;
+					this.serialPort1.Write(nameFrame, 0, nameFrameLength);
 					// The wait grows as the current baud rate falls. There are 11 items, so index
 					// 7 (115200) waits 100*(12-7) = 500 ms and index 0 (2400) waits 1200 ms.
 					// Reordering the baud list changes these delays.
@@ -330,42 +330,42 @@ namespace VS_BT001_Setting
 				{
 					this.textBox1.AppendText("未入力ですので変更しません\n");
 				}
-				byte[] array2 = new byte[100];
+				byte[] pinFrame = new byte[100];
 				this.textBox1.AppendText("PINコード変更\n");
-				string text2 = this.textBox_PIN.Text;
-				if (text2.Length > 0)
+				string pin = this.textBox_PIN.Text;
+				if (pin.Length > 0)
 				{
 					// PINs are cut to 16 chars. Each char is cast to a byte, so only chars below
 					// 256 are sent unchanged.
-					if (text2.Length > 16)
+					if (pin.Length > 16)
 					{
-						text2 = text2.Substring(0, 16);
+						pin = pin.Substring(0, 16);
 					}
-					this.textBox1.AppendText(text2 + "\n");
-					int num2;
-					for (num2 = 0; num2 < this.send_SetFixedPIN.Length; num2++)
+					this.textBox1.AppendText(pin + "\n");
+					int pinFrameLength;
+					for (pinFrameLength = 0; pinFrameLength < this.send_SetFixedPIN.Length; pinFrameLength++)
 					{
-						array2[num2] = this.send_SetFixedPIN[num2];
+						pinFrame[pinFrameLength] = this.send_SetFixedPIN[pinFrameLength];
 					}
-					for (int k = 0; k < text2.Length; k++)
+					for (int k = 0; k < pin.Length; k++)
 					{
-						array2[num2] = (byte)text2[k];
-						num2++;
+						pinFrame[pinFrameLength] = (byte)pin[k];
+						pinFrameLength++;
 					}
-					array2[num2] = 3;
-					num2++;
+					pinFrame[pinFrameLength] = 3;
+					pinFrameLength++;
 					// Unlike the name frame, the PIN frame has no trailing 0. Byte 6 is the PIN
 					// length and byte 3 is that length plus 1. For "1234", byte 3 = 5 and byte 5 =
 					// 82+23+5+0 = 110.
-					array2[6] = (byte)text2.Length;
-					array2[3] = (byte)(text2.Length + 1);
-					byte b2 = 0;
-					b2 += array2[1];
-					b2 += array2[2];
-					b2 += array2[3];
-					b2 += array2[4];
-					array2[5] = b2;
-					this.serialPort1.Write(array2, 0, num2);
+					pinFrame[6] = (byte)pin.Length;
+					pinFrame[3] = (byte)(pin.Length + 1);
+					byte pinSum = 0;
+					pinSum += pinFrame[1];
+					pinSum += pinFrame[2];
+					pinSum += pinFrame[3];
+					pinSum += pinFrame[4];
+					pinFrame[5] = pinSum;
+					this.serialPort1.Write(pinFrame, 0, pinFrameLength);
 					Thread.Sleep(100 * (this.comboBox_now_boad.Items.Count + 1 - this.comboBox_now_boad.SelectedIndex));
 					if (!this.RcvCheck())
 					{
@@ -505,14 +505,14 @@ namespace VS_BT001_Setting
 				this.serialPort1.Write(this.Set_Event_Filter_Report_all_events_but_ACL_link, 0, this.Set_Event_Filter_Report_all_events_but_ACL_link.Length);
 				Thread.Sleep(100);
 				this.RcvCheck();
-				string str;
+				string name;
 				this.textBox1.AppendText("デバイス名読み込み\n");
 				this.serialPort1.Write(this.send_ReadLocalDeviceName, 0, this.send_ReadLocalDeviceName.Length);
 				// Reads wait one step longer than writes: 100*(11+2-index). At 115200 that is 600
 				// ms.
 				Thread.Sleep(100 * (this.comboBox_now_boad.Items.Count + 2 - this.comboBox_now_boad.SelectedIndex));
-				str = this.RcvStr();
-				if (str.Length <= 0)
+				name = this.RcvStr();
+				if (name.Length <= 0)
 				{
 					System.Windows.Forms.MessageBox.Show("エラー 現在の通信設定を取得しなおしてください。");
 					this.serialPort1.Close();
@@ -520,19 +520,19 @@ namespace VS_BT001_Setting
 				}
 				// An empty result means a timeout or a reply not starting with 0x02 'C'. The read
 				// stops here so the text boxes keep their old values.
-				this.textBox_NAME.Text = str;
+				this.textBox_NAME.Text = name;
 				this.textBox1.AppendText("PINコード読み込み\n");
 				this.serialPort1.Write(this.send_GetFixedPIN, 0, this.send_GetFixedPIN.Length);
 				Thread.Sleep(100 * (this.comboBox_now_boad.Items.Count + 2 - this.comboBox_now_boad.SelectedIndex));
-				string text = this.RcvStr();
-				if (text.Length <= 0)
+				string pin = this.RcvStr();
+				if (pin.Length <= 0)
 				{
 					System.Windows.Forms.MessageBox.Show("エラー 現在の通信設定を取得しなおしてください。");
 					this.serialPort1.Close();
 				}
 				else
 				{
-					this.textBox_PIN.Text = text;
+					this.textBox_PIN.Text = pin;
 					this.RcvCheck();
 					if (this.checkBox_LinkReport.Checked)
 					{
