@@ -126,7 +126,7 @@ namespace VS_BT001_Setting
 			this.comboBox_now_parity.Items.Add("odd");
 			this.comboBox_now_stop.Items.Add("1");
 			this.comboBox_now_stop.Items.Add("2");
-			this.cmb_DoropDown();
+			this.cmb_DropDown();
 			if (this.comboBox_com.Items.Count > 0)
 			{
 				this.comboBox_com.SelectedIndex = 0;
@@ -149,7 +149,7 @@ namespace VS_BT001_Setting
 			Console.WriteLine("Form1が表示されました");
 		}
 
-		private void cmb_DoropDown(object sender, System.EventArgs e)
+		private void cmb_DropDown(object sender, System.EventArgs e)
 		{
 			// The port list is rebuilt every time the list opens, so adapters plugged in later
 			// appear.
@@ -578,9 +578,9 @@ namespace VS_BT001_Setting
 		{
 		}
 
-		private void cmb_DoropDown()
+		private void cmb_DropDown()
 		{
-			this.cmb_DoropDown(null, null);
+			this.cmb_DropDown(null, null);
 		}
 
 		/// <summary>
@@ -799,7 +799,7 @@ namespace VS_BT001_Setting
 			this.comboBox_com.Name = "comboBox_com";
 			this.comboBox_com.Size = new System.Drawing.Size(68, 20);
 			this.comboBox_com.TabIndex = 7;
-			this.comboBox_com.DropDown += new System.EventHandler(this.cmb_DoropDown);
+			this.comboBox_com.DropDown += new System.EventHandler(this.cmb_DropDown);
 			this.label2.AutoSize = true;
 			this.label2.Location = new System.Drawing.Point(10, 15);
 			this.label2.Name = "label2";
