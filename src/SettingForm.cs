@@ -47,13 +47,13 @@ namespace VS_BT001_Setting
 
 		private System.Windows.Forms.Button button3;
 
-		private System.Windows.Forms.ComboBox comboBox_now_boad;
+		private System.Windows.Forms.ComboBox comboBox_now_baud;
 
 		private System.Windows.Forms.ComboBox comboBox_com;
 
 		private System.Windows.Forms.Label label2;
 
-		private System.Windows.Forms.ComboBox comboBox_boud;
+		private System.Windows.Forms.ComboBox comboBox_baud;
 
 		private System.Windows.Forms.Label label3;
 
@@ -94,28 +94,28 @@ namespace VS_BT001_Setting
 		public SettingForm()
 		{
 			this.InitializeComponent();
-			this.comboBox_now_boad.Items.Add("2400");
-			this.comboBox_now_boad.Items.Add("4800");
-			this.comboBox_now_boad.Items.Add("7200");
-			this.comboBox_now_boad.Items.Add("9600");
-			this.comboBox_now_boad.Items.Add("19200");
-			this.comboBox_now_boad.Items.Add("38400");
-			this.comboBox_now_boad.Items.Add("57600");
-			this.comboBox_now_boad.Items.Add("115200");
-			this.comboBox_now_boad.Items.Add("230400");
-			this.comboBox_now_boad.Items.Add("460800");
-			this.comboBox_now_boad.Items.Add("921600");
-			this.comboBox_boud.Items.Add("2400");
-			this.comboBox_boud.Items.Add("4800");
-			this.comboBox_boud.Items.Add("7200");
-			this.comboBox_boud.Items.Add("9600");
-			this.comboBox_boud.Items.Add("19200");
-			this.comboBox_boud.Items.Add("38400");
-			this.comboBox_boud.Items.Add("57600");
-			this.comboBox_boud.Items.Add("115200");
-			this.comboBox_boud.Items.Add("230400");
-			this.comboBox_boud.Items.Add("460800");
-			this.comboBox_boud.Items.Add("921600");
+			this.comboBox_now_baud.Items.Add("2400");
+			this.comboBox_now_baud.Items.Add("4800");
+			this.comboBox_now_baud.Items.Add("7200");
+			this.comboBox_now_baud.Items.Add("9600");
+			this.comboBox_now_baud.Items.Add("19200");
+			this.comboBox_now_baud.Items.Add("38400");
+			this.comboBox_now_baud.Items.Add("57600");
+			this.comboBox_now_baud.Items.Add("115200");
+			this.comboBox_now_baud.Items.Add("230400");
+			this.comboBox_now_baud.Items.Add("460800");
+			this.comboBox_now_baud.Items.Add("921600");
+			this.comboBox_baud.Items.Add("2400");
+			this.comboBox_baud.Items.Add("4800");
+			this.comboBox_baud.Items.Add("7200");
+			this.comboBox_baud.Items.Add("9600");
+			this.comboBox_baud.Items.Add("19200");
+			this.comboBox_baud.Items.Add("38400");
+			this.comboBox_baud.Items.Add("57600");
+			this.comboBox_baud.Items.Add("115200");
+			this.comboBox_baud.Items.Add("230400");
+			this.comboBox_baud.Items.Add("460800");
+			this.comboBox_baud.Items.Add("921600");
 			this.comboBox_parity.Items.Add("non");
 			this.comboBox_parity.Items.Add("even");
 			this.comboBox_parity.Items.Add("odd");
@@ -140,8 +140,8 @@ namespace VS_BT001_Setting
 		private void Form1_Activated(object sender, EventArgs e)
 		{
 			this.Activated -= this.Form1_Activated;
-			this.comboBox_now_boad.SelectedIndex = 7;
-			this.comboBox_boud.SelectedIndex = 7;
+			this.comboBox_now_baud.SelectedIndex = 7;
+			this.comboBox_baud.SelectedIndex = 7;
 			this.comboBox_parity.SelectedIndex = 0;
 			this.comboBox_stop.SelectedIndex = 0;
 			this.comboBox_now_stop.SelectedIndex = 0;
@@ -217,7 +217,7 @@ namespace VS_BT001_Setting
 		{
 			// Writing assumes the module currently runs at the "now" baud rate, parity and stop
 			// bits. These are the values found by button_B or entered by hand, not the new ones.
-			this.serialPort1.BaudRate = System.Convert.ToInt32((string)this.comboBox_now_boad.SelectedItem);
+			this.serialPort1.BaudRate = System.Convert.ToInt32((string)this.comboBox_now_baud.SelectedItem);
 			switch (this.comboBox_now_stop.SelectedIndex)
 			{
 			case 0:
@@ -318,7 +318,7 @@ namespace VS_BT001_Setting
 					// The wait grows as the current baud rate falls. There are 11 items, so index
 					// 7 (115200) waits 100*(12-7) = 500 ms and index 0 (2400) waits 1200 ms.
 					// Reordering the baud list changes these delays.
-					Thread.Sleep(100 * (this.comboBox_now_boad.Items.Count + 1 - this.comboBox_now_boad.SelectedIndex));
+					Thread.Sleep(100 * (this.comboBox_now_baud.Items.Count + 1 - this.comboBox_now_baud.SelectedIndex));
 					if (!this.RcvCheck())
 					{
 						System.Windows.Forms.MessageBox.Show("エラー 通信設定をご確認ください。");
@@ -366,7 +366,7 @@ namespace VS_BT001_Setting
 					pinSum += pinFrame[4];
 					pinFrame[5] = pinSum;
 					this.serialPort1.Write(pinFrame, 0, pinFrameLength);
-					Thread.Sleep(100 * (this.comboBox_now_boad.Items.Count + 1 - this.comboBox_now_boad.SelectedIndex));
+					Thread.Sleep(100 * (this.comboBox_now_baud.Items.Count + 1 - this.comboBox_now_baud.SelectedIndex));
 					if (!this.RcvCheck())
 					{
 						System.Windows.Forms.MessageBox.Show("エラー 通信設定をご確認ください。");
@@ -387,7 +387,7 @@ namespace VS_BT001_Setting
 				this.serialPort1.Write(this.send_ChangeParityStop, 0, this.send_ChangeParityStop.Length);
 				// The delay still uses the old baud index. The module only switches to the new
 				// serial settings after the reset below.
-				Thread.Sleep(100 * (this.comboBox_now_boad.Items.Count + 1 - this.comboBox_now_boad.SelectedIndex));
+				Thread.Sleep(100 * (this.comboBox_now_baud.Items.Count + 1 - this.comboBox_now_baud.SelectedIndex));
 				if (!this.RcvCheck())
 				{
 					System.Windows.Forms.MessageBox.Show("エラー");
@@ -396,11 +396,11 @@ namespace VS_BT001_Setting
 				else
 				{
 					this.textBox1.AppendText("ボーレート変更\n");
-					// As with parity, the index into comboBox_boud is the value sent. Adding,
+					// As with parity, the index into comboBox_baud is the value sent. Adding,
 					// removing or reordering baud items changes what the module is set to.
-					this.send_ChangeUART[6] = (byte)this.comboBox_boud.SelectedIndex;
+					this.send_ChangeUART[6] = (byte)this.comboBox_baud.SelectedIndex;
 					this.serialPort1.Write(this.send_ChangeUART, 0, this.send_ChangeUART.Length);
-					Thread.Sleep(100 * (this.comboBox_now_boad.Items.Count + 1 - this.comboBox_now_boad.SelectedIndex));
+					Thread.Sleep(100 * (this.comboBox_now_baud.Items.Count + 1 - this.comboBox_now_baud.SelectedIndex));
 					if (!this.RcvCheck())
 					{
 						System.Windows.Forms.MessageBox.Show("エラー 通信設定をご確認ください。");
@@ -445,7 +445,7 @@ namespace VS_BT001_Setting
 			// cannot be opened.
 			while (true)
 			{
-				this.serialPort1.BaudRate = System.Convert.ToInt32((string)this.comboBox_now_boad.SelectedItem);
+				this.serialPort1.BaudRate = System.Convert.ToInt32((string)this.comboBox_now_baud.SelectedItem);
 				switch (this.comboBox_now_stop.SelectedIndex)
 				{
 				case 0:
@@ -510,7 +510,7 @@ namespace VS_BT001_Setting
 				this.serialPort1.Write(this.send_ReadLocalDeviceName, 0, this.send_ReadLocalDeviceName.Length);
 				// Reads wait one step longer than writes: 100*(11+2-index). At 115200 that is 600
 				// ms.
-				Thread.Sleep(100 * (this.comboBox_now_boad.Items.Count + 2 - this.comboBox_now_boad.SelectedIndex));
+				Thread.Sleep(100 * (this.comboBox_now_baud.Items.Count + 2 - this.comboBox_now_baud.SelectedIndex));
 				name = this.RcvStr();
 				if (name.Length <= 0)
 				{
@@ -523,7 +523,7 @@ namespace VS_BT001_Setting
 				this.textBox_NAME.Text = name;
 				this.textBox1.AppendText("PINコード読み込み\n");
 				this.serialPort1.Write(this.send_GetFixedPIN, 0, this.send_GetFixedPIN.Length);
-				Thread.Sleep(100 * (this.comboBox_now_boad.Items.Count + 2 - this.comboBox_now_boad.SelectedIndex));
+				Thread.Sleep(100 * (this.comboBox_now_baud.Items.Count + 2 - this.comboBox_now_baud.SelectedIndex));
 				string pin = this.RcvStr();
 				if (pin.Length <= 0)
 				{
@@ -547,7 +547,7 @@ namespace VS_BT001_Setting
 					this.serialPort1.Close();
 					// The read settings are copied into the write side. Pressing write next then
 					// keeps the serial settings unchanged.
-					this.comboBox_boud.SelectedIndex = this.comboBox_now_boad.SelectedIndex;
+					this.comboBox_baud.SelectedIndex = this.comboBox_now_baud.SelectedIndex;
 					this.comboBox_parity.SelectedIndex = this.comboBox_now_parity.SelectedIndex;
 					this.comboBox_stop.SelectedIndex = this.comboBox_now_stop.SelectedIndex;
 					System.Windows.Forms.MessageBox.Show("読み込みが完了しました。");
@@ -566,7 +566,7 @@ namespace VS_BT001_Setting
 		/// </summary>
 		private void button3_Click(object sender, EventArgs e)
 		{
-			this.comboBox_boud.SelectedIndex = 7;
+			this.comboBox_baud.SelectedIndex = 7;
 			this.comboBox_parity.SelectedIndex = 0;
 			this.comboBox_stop.SelectedIndex = 0;
 			this.textBox_NAME.Text = "VS_BT001";
@@ -633,10 +633,10 @@ namespace VS_BT001_Setting
 						this.textBox1.AppendText("※Odd Parity\n");
 						break;
 					}
-					for (int k = 0; k < this.comboBox_now_boad.Items.Count; k++)
+					for (int k = 0; k < this.comboBox_now_baud.Items.Count; k++)
 					{
-						this.serialPort1.BaudRate = System.Convert.ToInt32((string)this.comboBox_now_boad.Items[k]);
-						this.textBox1.AppendText("Boadrate" + (string)this.comboBox_now_boad.Items[k] + "\n");
+						this.serialPort1.BaudRate = System.Convert.ToInt32((string)this.comboBox_now_baud.Items[k]);
+						this.textBox1.AppendText("Boadrate" + (string)this.comboBox_now_baud.Items[k] + "\n");
 						try
 						{
 							try
@@ -670,7 +670,7 @@ namespace VS_BT001_Setting
 							if (count > 0 && buffer[0] == '\u0002')
 							{
 								this.textBox1.AppendText("OK!!\n");
-								this.comboBox_now_boad.SelectedIndex = k;
+								this.comboBox_now_baud.SelectedIndex = k;
 								this.comboBox_now_parity.SelectedIndex = j;
 								this.comboBox_now_stop.SelectedIndex = i;
 								if (this.checkBox_LinkReport.Checked)
@@ -737,10 +737,10 @@ namespace VS_BT001_Setting
 			this.textBox1 = new System.Windows.Forms.TextBox();
 			this.serialPort1 = new System.IO.Ports.SerialPort(this.components);
 			this.button3 = new System.Windows.Forms.Button();
-			this.comboBox_now_boad = new System.Windows.Forms.ComboBox();
+			this.comboBox_now_baud = new System.Windows.Forms.ComboBox();
 			this.comboBox_com = new System.Windows.Forms.ComboBox();
 			this.label2 = new System.Windows.Forms.Label();
-			this.comboBox_boud = new System.Windows.Forms.ComboBox();
+			this.comboBox_baud = new System.Windows.Forms.ComboBox();
 			this.label3 = new System.Windows.Forms.Label();
 			this.label4 = new System.Windows.Forms.Label();
 			this.comboBox_parity = new System.Windows.Forms.ComboBox();
@@ -790,10 +790,10 @@ namespace VS_BT001_Setting
 			this.button3.Text = "出荷時に戻す";
 			this.button3.UseVisualStyleBackColor = true;
 			this.button3.Click += new System.EventHandler(this.button3_Click);
-			this.comboBox_now_boad.Location = new System.Drawing.Point(87, 19);
-			this.comboBox_now_boad.Name = "comboBox_now_boad";
-			this.comboBox_now_boad.Size = new System.Drawing.Size(98, 20);
-			this.comboBox_now_boad.TabIndex = 6;
+			this.comboBox_now_baud.Location = new System.Drawing.Point(87, 19);
+			this.comboBox_now_baud.Name = "comboBox_now_baud";
+			this.comboBox_now_baud.Size = new System.Drawing.Size(98, 20);
+			this.comboBox_now_baud.TabIndex = 6;
 			this.comboBox_com.FormattingEnabled = true;
 			this.comboBox_com.Location = new System.Drawing.Point(135, 12);
 			this.comboBox_com.Name = "comboBox_com";
@@ -806,10 +806,10 @@ namespace VS_BT001_Setting
 			this.label2.Size = new System.Drawing.Size(58, 12);
 			this.label2.TabIndex = 9;
 			this.label2.Text = "COMポート";
-			this.comboBox_boud.Location = new System.Drawing.Point(104, 22);
-			this.comboBox_boud.Name = "comboBox_boud";
-			this.comboBox_boud.Size = new System.Drawing.Size(98, 20);
-			this.comboBox_boud.TabIndex = 10;
+			this.comboBox_baud.Location = new System.Drawing.Point(104, 22);
+			this.comboBox_baud.Name = "comboBox_baud";
+			this.comboBox_baud.Size = new System.Drawing.Size(98, 20);
+			this.comboBox_baud.TabIndex = 10;
 			this.label3.AutoSize = true;
 			this.label3.Location = new System.Drawing.Point(12, 25);
 			this.label3.Name = "label3";
@@ -895,7 +895,7 @@ namespace VS_BT001_Setting
 			this.comboBox_now_parity.TabIndex = 25;
 			this.groupBox1.Controls.Add(this.checkBox_LinkReport);
 			this.groupBox1.Controls.Add(this.textBox_PIN);
-			this.groupBox1.Controls.Add(this.comboBox_boud);
+			this.groupBox1.Controls.Add(this.comboBox_baud);
 			this.groupBox1.Controls.Add(this.label3);
 			this.groupBox1.Controls.Add(this.comboBox_parity);
 			this.groupBox1.Controls.Add(this.label4);
@@ -923,7 +923,7 @@ namespace VS_BT001_Setting
 			this.checkBox_LinkReport.Text = "リンク確立時のレポートを送信しない";
 			this.checkBox_LinkReport.UseVisualStyleBackColor = true;
 			this.groupBox2.Controls.Add(this.button_B);
-			this.groupBox2.Controls.Add(this.comboBox_now_boad);
+			this.groupBox2.Controls.Add(this.comboBox_now_baud);
 			this.groupBox2.Controls.Add(this.comboBox_now_parity);
 			this.groupBox2.Controls.Add(this.label8);
 			this.groupBox2.Controls.Add(this.comboBox_now_stop);

@@ -26,7 +26,7 @@ namespace VS_BT001_Setting.Tests
 		public Driver(string port = null)
 		{
 			this.Form.Show();
-			Until(() => this.Get<ComboBox>("comboBox_now_boad").SelectedIndex == 7);
+			Until(() => this.Get<ComboBox>("comboBox_now_baud").SelectedIndex == 7);
 			if (port != null)
 			{
 				this.Get<ComboBox>("comboBox_com").SelectedItem = port;

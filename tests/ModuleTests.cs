@@ -10,9 +10,9 @@ namespace VS_BT001_Setting.Tests
 	/// </summary>
 	public class ModuleTests
 	{
-		private static readonly string[] Now = { "comboBox_now_boad", "comboBox_now_parity", "comboBox_now_stop" };
+		private static readonly string[] Now = { "comboBox_now_baud", "comboBox_now_parity", "comboBox_now_stop" };
 
-		private static readonly string[] New = { "comboBox_boud", "comboBox_parity", "comboBox_stop" };
+		private static readonly string[] New = { "comboBox_baud", "comboBox_parity", "comboBox_stop" };
 
 		private static void Choose(Driver driver, string[] lists, params string[] items)
 		{

@@ -17,7 +17,7 @@ namespace VS_BT001_Setting.Tests
 			{
 				using (var driver = new Driver())
 				{
-					foreach (var list in new[] { "comboBox_now_boad", "comboBox_boud" })
+					foreach (var list in new[] { "comboBox_now_baud", "comboBox_baud" })
 					{
 						Assert.Equal("115200", driver.Get<ComboBox>(list).SelectedItem);
 					}
