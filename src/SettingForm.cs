@@ -137,9 +137,9 @@ namespace VS_BT001_Setting
 		/// The handler unhooks itself so the defaults are applied only on the first activation and
 		/// later focus changes keep the user's choices. Index 7 is "115200".
 		/// </summary>
-		private void Form1_Activated(object sender, EventArgs e)
+		private void SettingForm_Activated(object sender, EventArgs e)
 		{
-			this.Activated -= this.Form1_Activated;
+			this.Activated -= this.SettingForm_Activated;
 			this.comboBox_now_baud.SelectedIndex = 7;
 			this.comboBox_baud.SelectedIndex = 7;
 			this.comboBox_parity.SelectedIndex = 0;
@@ -574,7 +574,7 @@ namespace VS_BT001_Setting
 			this.button1_Click(null, null);
 		}
 
-		private void Form1_Load(object sender, System.EventArgs e)
+		private void SettingForm_Load(object sender, System.EventArgs e)
 		{
 		}
 
@@ -948,8 +948,8 @@ namespace VS_BT001_Setting
 			base.Icon = (System.Drawing.Icon)componentResourceManager.GetObject("$this.Icon");
 			base.Name = "SettingForm";
 			this.Text = "CYLARIA-BTプログラマ\u3000ver1.3";
-			base.Load += new System.EventHandler(this.Form1_Load);
-			base.Activated += new System.EventHandler(this.Form1_Activated);
+			base.Load += new System.EventHandler(this.SettingForm_Load);
+			base.Activated += new System.EventHandler(this.SettingForm_Activated);
 			this.groupBox1.ResumeLayout(false);
 			this.groupBox1.PerformLayout();
 			this.groupBox2.ResumeLayout(false);
