@@ -636,7 +636,7 @@ namespace VS_BT001_Setting
 					for (int k = 0; k < this.comboBox_now_baud.Items.Count; k++)
 					{
 						this.serialPort1.BaudRate = System.Convert.ToInt32((string)this.comboBox_now_baud.Items[k]);
-						this.textBox1.AppendText("Boadrate" + (string)this.comboBox_now_baud.Items[k] + "\n");
+						this.textBox1.AppendText("Boadrate" + this.comboBox_now_baud.Items[k] + "\n");
 						try
 						{
 							try
